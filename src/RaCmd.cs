@@ -92,7 +92,7 @@ namespace CommandLineHost
     internal class CmdProgram
     {
         // Handles the unhandled application exceptions
-        private static void OnUnhandledException(object sender, System.UnhandledExceptionEventArgs e)
+        private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             // The log is disposed here because the process may end after this handler returns, and
             // disposing lets buffered entries be written.
@@ -119,7 +119,7 @@ namespace CommandLineHost
 
         public static int Main(string[] args)
         {
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
+            AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
             // This check runs before logging, diagnostics and the service host start, so stopping
             // the screen saver needs none of them and always exits with 0.
             if (TryStopScreenSaver(args))
