@@ -18,74 +18,74 @@ namespace CommandLineHost
     {
         private const string LogTag = "RA_CMD";
 
-        public static void LogInfo(string e)
+        public static void LogInfo(string message)
         {
-            LogManager.Instance().LogInfo(LogTag, e);
+            LogManager.Instance().LogInfo(LogTag, message);
         }
 
-        public static void LogInfoFormat(string e, params object[] args)
+        public static void LogInfoFormat(string message, params object[] args)
         {
-            LogManager.Instance().LogInfo(LogTag, e, args);
+            LogManager.Instance().LogInfo(LogTag, message, args);
         }
 
-        public static void LogDebug(string e)
+        public static void LogDebug(string message)
         {
-            LogManager.Instance().LogDebug(LogTag, e);
+            LogManager.Instance().LogDebug(LogTag, message);
         }
 
-        public static void LogDebugFormat(string e, params object[] args)
+        public static void LogDebugFormat(string message, params object[] args)
         {
-            LogManager.Instance().LogDebug(LogTag, e, args);
+            LogManager.Instance().LogDebug(LogTag, message, args);
         }
 
-        public static void LogNotice(string e)
+        public static void LogNotice(string message)
         {
-            LogManager.Instance().LogNotice(LogTag, e);
+            LogManager.Instance().LogNotice(LogTag, message);
         }
 
-        public static void LogNoticeFormat(string e, params object[] args)
+        public static void LogNoticeFormat(string message, params object[] args)
         {
-            LogManager.Instance().LogNotice(LogTag, e, args);
+            LogManager.Instance().LogNotice(LogTag, message, args);
         }
 
-        public static void LogTrace(string e)
+        public static void LogTrace(string message)
         {
-            LogManager.Instance().LogTrace(LogTag, e);
+            LogManager.Instance().LogTrace(LogTag, message);
         }
 
-        public static void LogTraceFormat(string e, params object[] args)
+        public static void LogTraceFormat(string message, params object[] args)
         {
-            LogManager.Instance().LogTrace(LogTag, e, args);
+            LogManager.Instance().LogTrace(LogTag, message, args);
         }
 
-        public static void LogFatal(string e)
+        public static void LogFatal(string message)
         {
-            LogManager.Instance().LogFatal(LogTag, e);
+            LogManager.Instance().LogFatal(LogTag, message);
         }
 
-        public static void LogError(string e, System.Exception f)
+        public static void LogError(string message, Exception ex)
         {
-            LogManager.Instance().LogError(LogTag, e, f);
+            LogManager.Instance().LogError(LogTag, message, ex);
         }
 
-        public static void LogFatalFormat(string e, params object[] args)
+        public static void LogFatalFormat(string message, params object[] args)
         {
-            LogManager.Instance().LogFatal(LogTag, e, args);
+            LogManager.Instance().LogFatal(LogTag, message, args);
         }
 
-        public static void LogVerbose(string e)
+        public static void LogVerbose(string message)
         {
-            LogManager.Instance().LogVerbose(LogTag, e);
+            LogManager.Instance().LogVerbose(LogTag, message);
         }
 
-        public static void LogWarningException(string e, System.Exception f)
+        public static void LogWarningException(string message, Exception ex)
         {
-            LogManager.Instance().LogWarningException(LogTag, e, f);
+            LogManager.Instance().LogWarningException(LogTag, message, ex);
         }
 
-        public static void LogVerboseFormat(string e, params object[] args)
+        public static void LogVerboseFormat(string message, params object[] args)
         {
-            LogManager.Instance().LogVerbose(LogTag, e, args);
+            LogManager.Instance().LogVerbose(LogTag, message, args);
         }
     }
 
